@@ -1,4 +1,4 @@
-using ValroDex.Trip.TripSystem.Install;
+using Mivomex.Trip.TripSystem.Install;
 using System;
 using System.Windows.Forms;
 
