@@ -124,10 +124,10 @@ namespace Mivomex.Trip.TripSystem.Install
 					sb.AppendFormat(@"\uc1\deff0");
 				
 					// Assemble Font table (stating codepage again, 
-					// just in case)
+					// just in case), one group per font
 					sb.Append(@"{\fonttbl");
 					sb.Append(@"{\f0\fmodern Courier New\fprq1\pnfs20;");
-					sb.Append(@"\f1\fswiss Helvetica\fprq2\pnfs32;");
+					sb.Append(@"}{\f1\fswiss Helvetica\fprq2\pnfs32;");
 					sb.Append(@"}}" + "\n");
 				
 					// Each exception property gets a section only when it has a value. The
