@@ -150,6 +150,7 @@ namespace Tests
 		public void WriteFileWritesHeaderAndEachEntry()
 		{
 			string file = Path.GetTempFileName();
+			File.WriteAllText(file, new string('#', 4000));
 			ErrorLog.AddInfo("Copied");
 			ErrorLog.AddWarning("Slow disk");
 			ErrorLog.WriteFile(file);
@@ -158,6 +159,7 @@ namespace Tests
 			Assert.StartsWith(Environment.NewLine + "[INSTALL LOG: ", text);
 			Assert.Contains("Information Message ---\r\nCopied\r\n", text);
 			Assert.Contains("Warning Message ---\r\nSlow disk\r\n", text);
+			Assert.DoesNotContain("#", text);
 			Assert.Equal(2, text.Split(new string[] { "-------------------------\n" }, StringSplitOptions.None).Length - 1);
 		}
 	}

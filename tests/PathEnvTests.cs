@@ -96,6 +96,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AssignedPathIsSavedAndBuiltOn()
+		{
+			m_path.PATH = @"C:\New";
+			m_path.Add(@"D:\More");
+			Assert.True(m_path.Save());
+			Assert.Equal(@"C:\New;D:\More", m_key.GetValue("Path", "", RegistryValueOptions.DoNotExpandEnvironmentNames));
+		}
+
+		[Fact]
 		public void RollbackDropsUnsavedEdits()
 		{
 			m_path.Add(@"D:\Unsaved");

@@ -80,6 +80,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ReinstallAfterUninstallKeepsThePath()
+		{
+			new Win32Service("Tripd", "/bin/tripd", "Trip Daemon", "").Install();
+			Open();
+			Assert.Equal("SUCCESS: Service tripd uinstalled.", Click("btnTripdInstall"));
+			Assert.Equal("SUCCESS: Service tripd installed.", Click("btnTripdInstall"));
+			Assert.Contains(@"path=C:\Trip\bin\tripd.exe", Recorded("tripd"));
+		}
+
+		[Fact]
 		public void TripnetdLifecycle()
 		{
 			Open();

@@ -36,19 +36,10 @@ namespace ValroDex.Trip.TripSystem.ServiceControl
         private void ServiceControlForm_Load(object sender, EventArgs e)
         {
 
-            // A service that is not installed is re-created with its executable path, display name
-            // and description for the Install button to use. An installed one is opened by name
-            // only.
-            svcTripd = new Win32Service("Tripd");
-            if (!svcTripd.IsInstalled)
-            {
-                svcTripd = new Win32Service("Tripd", installdir + "bin\\tripd.exe", "Trip Daemon", "TRIPsystem service that controls batch job execution, locks and user concurrency");
-            }
-            svcTripnetd = new Win32Service("tripnetd");
-            if (!svcTripnetd.IsInstalled)
-            {
-                svcTripnetd = new Win32Service("tripnetd", installdir + "bin\\tripnetd.exe", "Tripnet Daemon", "TRIPsystem network service");
-            }
+            // Each service carries its executable path, display name and description, so the
+            // Install button can create it, also after an Uninstall in the same session.
+            svcTripd = new Win32Service("Tripd", installdir + "bin\\tripd.exe", "Trip Daemon", "TRIPsystem service that controls batch job execution, locks and user concurrency");
+            svcTripnetd = new Win32Service("tripnetd", installdir + "bin\\tripnetd.exe", "Tripnet Daemon", "TRIPsystem network service");
             ToggleStatus();
         }
 

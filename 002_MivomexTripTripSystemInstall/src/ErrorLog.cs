@@ -433,22 +433,24 @@ namespace Mivomex.Trip.TripSystem.Install
 			try 
 			{
 
-				System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
-				System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
-				
-				sw.WriteLine();
-				// Each write adds a header with the local time.
-				sw.WriteLine("[INSTALL LOG: "+ DateTime.Now.ToString()+"]");
-				sw.WriteLine();
-				
-				foreach (Entry entry in entries)
+				System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+				using (System.IO.StreamWriter sw = new System.IO.StreamWriter(fs))
 				{
-					sw.WriteLine(entry.Details);
-					sw.WriteLine("----------------------------------------------------------------------");
-				}
+				
+					sw.WriteLine();
+					// Each write adds a header with the local time.
+					sw.WriteLine("[INSTALL LOG: "+ DateTime.Now.ToString()+"]");
+					sw.WriteLine();
+				
+					foreach (Entry entry in entries)
+					{
+						sw.WriteLine(entry.Details);
+						sw.WriteLine("----------------------------------------------------------------------");
+					}
 
-				sw.Flush();
-				sw.Close();
+					sw.Flush();
+					sw.Close();
+				}
 			}
 			catch (Exception) 
 			{
@@ -499,6 +501,7 @@ namespace Mivomex.Trip.TripSystem.Install
 				// ShowErrorLog opens a modal dialog, so Show blocks until the user closes it.
 				InstallErrorDialog dialog = new InstallErrorDialog();
 				dialog.ShowErrorLog(shown);
+				dialog.Dispose();
 			}
 		}
 	}

@@ -109,6 +109,7 @@ namespace Mivomex.Trip.TripSystem.Install
 					{
 						ErrorDetailsDialog dialog = new ErrorDetailsDialog();
 						dialog.ShowError(entry.DetailsAsRTF, this);
+						dialog.Dispose();
 					}
 				}
 			} 

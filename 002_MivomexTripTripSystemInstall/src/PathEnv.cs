@@ -87,9 +87,14 @@ namespace Mivomex.Trip.TripSystem.Install
 		public string PATH 
 		{
 			get { return m_strPath; }
-			// The setter changes only the string. The list and the modified flag stay as they are,
-			// so the next Add, Insert or Remove rebuilds the string from the list.
-			set { m_strPath = value; }
+			// The setter also splits the new value into the list and marks it modified, so Save
+			// writes it and the next Add, Insert or Remove builds on it.
+			set 
+			{
+				m_strPath = value;
+				m_pathList = new List<string>(m_strPath.Split(';'));
+				m_modified = true;
+			}
 		}
 
 

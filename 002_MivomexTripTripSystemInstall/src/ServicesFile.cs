@@ -36,10 +36,10 @@ namespace Mivomex.Trip.TripSystem.Install
 			String[] lines = File.ReadAllLines(services);
 			foreach(String line in lines)
 			{
-				// A prefix match, so a line for a longer name starting with servicename also
-				// counts. On any match the file is left untouched, and the port and protocol are
-				// not updated.
-				if (line.TrimStart().StartsWith(servicename))
+				// The line's first field must be servicename itself. On a match the file is left
+				// untouched, and the port and protocol are not updated.
+				String[] fields = line.Trim().Split(' ', '\t');
+				if (fields[0].Equals(servicename))
 				{
 					shouldUpdate = true;
 					break;

@@ -98,14 +98,6 @@ namespace Mivomex.Trip.TripSystem.Install
 		private string m_description;
 
 		/// <summary>
-		/// An existing service, opened by name when it is used.
-		/// </summary>
-		public Win32Service(string name)
-		{
-			m_name = name;
-		}
-
-		/// <summary>
 		/// A service with what Install needs to create it.
 		/// </summary>
 		public Win32Service(string name, string path, string displayName, string description)
