@@ -139,16 +139,14 @@ int ChangeServiceConfig2A(HANDLE *h, unsigned level, char **description)
 	return 1;
 }
 
-/* Only the first name of the double-null-terminated dependency list is kept. */
+/* Only the dependencies are changed, and only the first name of their double-null-terminated list is kept. */
 int ChangeServiceConfigA(HANDLE *h, unsigned type, unsigned start, unsigned errorcontrol, const char *path,
 	const char *group, unsigned *tag, const char *depends, const char *startname, const char *password,
 	const char *display)
 {
 	SERVICE s;
 	if (!load(h->name, &s)) return !!fail(ERROR_SERVICE_DOES_NOT_EXIST);
-	if (path) snprintf(s.path, sizeof s.path, "%s", path);
 	if (depends) snprintf(s.depends, sizeof s.depends, "%s", depends);
-	if (display) snprintf(s.display, sizeof s.display, "%s", display);
 	save(&s);
 	return 1;
 }
