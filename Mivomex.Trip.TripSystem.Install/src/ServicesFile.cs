@@ -32,7 +32,7 @@ namespace Mivomex.Trip.TripSystem.Install
 			}
 
 			// Check if it is already in the file (rerunning install)
-			bool shouldUpdate = false;
+			bool alreadyListed = false;
 			String[] lines = File.ReadAllLines(services);
 			foreach(String line in lines)
 			{
@@ -41,12 +41,12 @@ namespace Mivomex.Trip.TripSystem.Install
 				String[] fields = line.Trim().Split(' ', '\t');
 				if (fields[0].Equals(servicename))
 				{
-					shouldUpdate = true;
+					alreadyListed = true;
 					break;
 				}
 			}
 
-			if (!shouldUpdate)
+			if (!alreadyListed)
 			{
 				List<String> content = new List<String>(lines.Length + 1);
 				foreach(String line in lines)
