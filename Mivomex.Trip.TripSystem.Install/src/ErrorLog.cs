@@ -64,7 +64,7 @@ namespace Mivomex.Trip.TripSystem.Install
 			{
 				// Only entries with an exception have details, and the dialog opens the details
 				// view only for these.
-				get { return exception == null ? false : true;  }
+				get { return exception != null; }
 			}
 
 			/// <summary>
@@ -80,7 +80,7 @@ namespace Mivomex.Trip.TripSystem.Install
 				sb.Append("\n" + @"\line\par} ");
 
 				StringBuilder conversion = new StringBuilder();
-				foreach (Char c in content.ToCharArray())  
+				foreach (Char c in content)  
 				{
 					if (c != '\r') // Ignore LineFeed chars
 					{
@@ -121,7 +121,7 @@ namespace Mivomex.Trip.TripSystem.Install
 					sb.Append(@"{\rtf1\ansi");
 					sb.AppendFormat(@"\fcharset{0}", 
 						Encoding.Default.CodePage);
-					sb.AppendFormat(@"\uc1\deff0");
+					sb.Append(@"\uc1\deff0");
 				
 					// Assemble Font table (stating codepage again, 
 					// just in case), one group per font
